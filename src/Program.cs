@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Runtime.InteropServices.ComTypes;
 using System.IO;
+using Microsoft.VisualBasic;
 namespace WelleRio.Sample
 {
     class Program
@@ -98,7 +99,7 @@ namespace WelleRio.Sample
 
         static void Main(string[] args)
         {
-            var swApp = Activator.CreateInstance(Type.GetTypeFromProgID("SldWorks.Application")) as ISldWorks;
+            var swApp = Interaction.CreateObject("SldWorks.Application") as ISldWorks;
 
             if (args.Length < 2)
             {
