@@ -39,7 +39,6 @@ namespace WelleRio.Sample
             savePath = Path.ChangeExtension(transfermPath, ".STEP");
             swModel.SaveAs3(savePath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
 
-            swApp.ExitApp();
             return 1;
         }
 
@@ -132,6 +131,10 @@ namespace WelleRio.Sample
                 }
             }
 
+            if (transformType == "-ostep")
+            {
+                swApp.ExitApp();
+            }
             return;
         }
 

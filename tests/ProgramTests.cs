@@ -59,11 +59,14 @@ namespace WelleRio.Sample.Tests
         public void OstepSavesEachFileAsPartAndStepBesideIt()
         {
             string a = Write("a.igs", "first model");
+            string b = Write("b.igs", "second model");
 
-            Run("-ostep", a);
+            Run("-ostep", a, b);
 
             Assert.Equal("first model", File.ReadAllText(Path.Combine(dir, "a.SLDPRT")));
             Assert.Equal("first model", File.ReadAllText(Path.Combine(dir, "a.STEP")));
+            Assert.Equal("second model", File.ReadAllText(Path.Combine(dir, "b.SLDPRT")));
+            Assert.Equal("second model", File.ReadAllText(Path.Combine(dir, "b.STEP")));
         }
 
         [Fact]
