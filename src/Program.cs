@@ -28,7 +28,7 @@ namespace WelleRio.Sample
             // parts\m.STEP.
             modelPath = Path.ChangeExtension(transfermPath, ".SLDPRT");
 
-            var swModel = swApp.OpenDoc6(transfermPath, (int)swDocumentTypes_e.swDocASSEMBLY, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref modelError, ref modelWarning);
+            var swModel = swApp.OpenDoc6(transfermPath, (int)swDocumentTypes_e.swDocPART, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref modelError, ref modelWarning);
             swApp.SetUserPreferenceIntegerValue(StepExportPreference, 3);
             swModel.SaveAs3(modelPath, (int)swSaveAsVersion_e.swSaveAsCurrentVersion, (int)swSaveAsOptions_e.swSaveAsOptions_Silent);
 

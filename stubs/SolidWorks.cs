@@ -1,8 +1,9 @@
 // Stand-in for the SolidWorks API: SolidWorks is a CAD system that does not run here, so this
 // file holds only the types and members that src/Program.cs uses, working on plain text files.
 // A document is its file's text; a drawing's non-empty lines are its sheet names. A PDF written
-// by it lists the exported sheet names, one a line. On Windows with SolidWorks, build against
-// its own interop assemblies instead of this file.
+// by it lists the exported sheet names, one a line. A file opens only as its own type: a .SLDDRW
+// as a drawing, a .SLDASM as an assembly, any other (a part or an import file) as a part. On
+// Windows with SolidWorks, build against its own interop assemblies instead of this file.
 using System;
 using System.IO;
 using System.Linq;
@@ -34,7 +35,10 @@ namespace SolidWorks.Interop.sldworks
             {
                 throw new COMException("The application has exited.");
             }
-            if (!File.Exists(fileName))
+            string extension = Path.GetExtension(fileName).ToUpperInvariant();
+            var fileType = extension == ".SLDDRW" ? swDocumentTypes_e.swDocDRAWING
+                : extension == ".SLDASM" ? swDocumentTypes_e.swDocASSEMBLY : swDocumentTypes_e.swDocPART;
+            if (!File.Exists(fileName) || type != (int)fileType)
             {
                 errors = 1;
                 return null;
