@@ -47,7 +47,7 @@ namespace WelleRio.Sample
             ExportPdfData exportData = null;
             ModelDocExtension swModelDocExt = null;
             DrawingDoc swDrawing = null;
-            Sheet sheetObjs = null;
+            Sheet swSheet = null;
 
             string savePath;
 
@@ -60,29 +60,25 @@ namespace WelleRio.Sample
 
             swApp.Visible = false;
             var swDraw = swApp.OpenDoc6(transfermPath, (int)swDocumentTypes_e.swDocDRAWING, (int)swOpenDocOptions_e.swOpenDocOptions_Silent, "", ref err, ref warn);
-            swModelDocExt = (ModelDocExtension)swDraw.Extension;
+            swModelDocExt = swDraw.Extension;
             exportData = (ExportPdfData)swApp.GetExportFileData((int)swExportDataFileType_e.swExportPdfData);
 
             swDrawing = (DrawingDoc)swDraw;
             sheetArray = (string[])swDrawing.GetSheetNames();
 
-            int sheetCount = 0;
-            sheetCount = sheetArray.Length;
+            int sheetCount = sheetArray.Length;
 
-            int i = 0;
-            object[] sheetObjsToExport = new object[sheetCount];
             // SetSheets expects COM dispatch pointers, so each Sheet is wrapped in a
             // DispatchWrapper to be marshalled as IDispatch inside the array.
             DispatchWrapper[] sheetsToExport = new DispatchWrapper[sheetCount];
 
-            for (i = 0; i < sheetCount; i++)
+            for (int i = 0; i < sheetCount; i++)
             {
                 // GetCurrentSheet returns only the active sheet, so each named sheet must be
                 // activated before its Sheet object can be read.
                 swDrawing.ActivateSheet(sheetArray[i]);
-                sheetObjs = (Sheet)swDrawing.GetCurrentSheet();
-                sheetObjsToExport[i] = sheetObjs;
-                sheetsToExport[i] = new DispatchWrapper(sheetObjsToExport[i]);
+                swSheet = (Sheet)swDrawing.GetCurrentSheet();
+                sheetsToExport[i] = new DispatchWrapper(swSheet);
             }
 
             // Every sheet is listed, so the PDF holds all sheets in the order GetSheetNames
@@ -207,7 +203,7 @@ namespace WelleRio.Sample
 
                         rot.GetObject(mk, out app);
 
-                        return (app as ISldWorks);
+                        return app as ISldWorks;
                     }
                 }
             }
